@@ -100,7 +100,7 @@ public sealed class JobTests : IDisposable
     Toggle();
     Assert.Contains("Wisp visible (mist clearing stays ON)", output.ToString());
     Assert.All(Visuals(), Assert.True);
-    foreach(var block in new Action<bool>[]{ b => InventoryGui.instance.m_open = b, b => TextInput.visible = b, b => Menu.visible = b, b => player.m_takeInput = !b })
+    foreach(var block in new Action<bool>[]{ b => InventoryGui.instance.m_open = b, b => TextInput.visible = b, b => Menu.visible = b, b => player.m_takeInput = !b, b => player.m_dead = b, b => player.m_teleporting = b })
     { block(true); Toggle(); block(false); Assert.True(One<Renderer>().enabled); }
     player.UnequipItem(player.GetInventory().GetAllItems()[0]); Toggle();
     Assert.EndsWith("Equip a Wisplight to switch modes.\n", output.ToString());
