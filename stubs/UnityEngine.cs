@@ -107,13 +107,13 @@ public static class Input
 /// <summary>Plays the engine's player loop for the example and the tests.</summary>
 public static class Host
 {
-  /// <summary>Each frame is 0.05 s: Update, then LateUpdate, on every live enabled behaviour.</summary>
+  /// <summary>Each frame is 0.05 s: Update, then LateUpdate, on every live enabled MonoBehaviour.</summary>
   public static void Frame(int count = 1)
   {
     for(int i = 0; i < count; i++)
     {
       Time.unscaledTime += .05f;
-      foreach(var method in new[]{"Update", "LateUpdate"}) foreach(var b in Component.all.OfType<Behaviour>().ToArray()) if(b && b.enabled) b.Call(method);
+      foreach(var method in new[]{"Update", "LateUpdate"}) foreach(var b in Component.all.OfType<MonoBehaviour>().ToArray()) if(b && b.enabled) b.Call(method);
     }
   }
   /// <summary>The key reads as down for one frame.</summary>
