@@ -73,8 +73,7 @@ public sealed class WispController : MonoBehaviour
       var item = Plugin.Equipped(Owner);
       if(item != null)
       {
-        // Same string as Plugin.ModeKey; both must change together.
-        Owner.m_customData.TryGetValue("SolreTec.WisplightControl.VisualMode", out var mode);
+        Owner.m_customData.TryGetValue(Plugin.ModeKey, out var mode);
         bool hide = WispRules.IsWispHidden(mode);
         float radius = WispRules.Radius(item.m_quality, Plugin.BaseRadius.Value, Plugin.RadiusStep.Value);
         // Each value is written only when the stored one differs.
