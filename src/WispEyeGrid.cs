@@ -17,8 +17,7 @@ public sealed class WispEyeGrid : MonoBehaviour
 
   void Sync(InventoryGrid grid)
   {
-    var player = Player.m_localPlayer;
-    var item = player ? Plugin.Equipped(player) : null;
+    var item = Plugin.Equipped(Player.m_localPlayer);
     var slot = item == null ? null : grid.m_elements.FirstOrDefault(e => e.m_pos == item.m_gridPos)?.m_go;
     if(button && (!slot || button.transform.parent != slot.transform)) { Destroy(button.gameObject); button = null; }
     if(!slot || button) return;
